@@ -243,21 +243,20 @@ public class CMSExchangePSTests
     public void DebugModePrintsTheTraceLine()
     {
         CMSExchangePS exchange = Open("EX1");
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
+        string output = QuavaVelTests.Output(() =>
         {
-            Module1.debugMode = 1;
-            exchange.getStorageGroup();
-            Module1.debugMode = 0;
-            exchange.getExchangeServer();
-        }
-        finally
-        {
-            Module1.debugMode = 0;
-            Console.SetOut(console);
-        }
-        Assert.Equal("[CMSExchangePS] getStorageGroup" + Environment.NewLine, output.ToString());
+            try
+            {
+                Module1.debugMode = 1;
+                exchange.getStorageGroup();
+                Module1.debugMode = 0;
+                exchange.getExchangeServer();
+            }
+            finally
+            {
+                Module1.debugMode = 0;
+            }
+        });
+        Assert.Equal("[CMSExchangePS] getStorageGroup\n", output);
     }
 }

@@ -18,21 +18,27 @@ public class QuavaVelTests
         Environment.SetEnvironmentVariable("SERVICE_CONTROL_DIR", services);
     }
 
-    // Runs QuavaVel's Main, as the program starts, and returns what it printed.
-    static string Run(params string[] args)
+    // What the action prints on the console.
+    internal static string Output(Action action)
     {
         TextWriter console = Console.Out;
         StringWriter output = new StringWriter();
         Console.SetOut(output);
         try
         {
-            Assembly.Load("QuavaVel").EntryPoint.Invoke(null, new object[] { args });
+            action();
         }
         finally
         {
             Console.SetOut(console);
         }
         return output.ToString().Replace(Environment.NewLine, "\n");
+    }
+
+    // Runs QuavaVel's Main, as the program starts, and returns what it printed.
+    static string Run(params string[] args)
+    {
+        return Output(() => Assembly.Load("QuavaVel").EntryPoint.Invoke(null, new object[] { args }));
     }
 
     string Status(string service)

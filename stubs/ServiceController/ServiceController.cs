@@ -24,22 +24,23 @@ namespace System.ServiceProcess
 
         public ServiceControllerStatus Status
         {
-            get { return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), Read()[0]); }
+            get { return StatusOf(Read()); }
         }
 
         public void Start()
         {
             string[] words = Read();
-            if (Status != ServiceControllerStatus.Stopped || words.Length > 1 && words[1] == "Disabled")
+            if (StatusOf(words) != ServiceControllerStatus.Stopped || words.Length > 1 && words[1] == "Disabled")
                 throw new InvalidOperationException(String.Format("Cannot start service {0}.", ServiceName));
             Write(ServiceControllerStatus.Running, words);
         }
 
         public void Stop()
         {
-            if (Status != ServiceControllerStatus.Running)
+            string[] words = Read();
+            if (StatusOf(words) != ServiceControllerStatus.Running)
                 throw new InvalidOperationException(String.Format("Cannot stop service {0}.", ServiceName));
-            Write(ServiceControllerStatus.Stopped, Read());
+            Write(ServiceControllerStatus.Stopped, words);
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus)
@@ -58,6 +59,11 @@ namespace System.ServiceProcess
             if (!File.Exists(FilePath()))
                 throw new InvalidOperationException(String.Format("Service {0} was not found.", ServiceName));
             return File.ReadAllText(FilePath()).Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        static ServiceControllerStatus StatusOf(string[] words)
+        {
+            return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), words[0]);
         }
 
         // The new status replaces the first word; the rest of the file (Disabled) stays.
