@@ -129,7 +129,7 @@ public class CMSExchangePSTests
     }
 
     [Fact]
-    public void SuspendsResumesAndUpdatesACopy()
+    public void SuspendsResumesUpdatesAndSetsACopy()
     {
         CMSExchangePS exchange = Open("EX1");
         exchange.suspendMailboxDatabaseCopy(@"DB1\EX1");
@@ -144,6 +144,8 @@ public class CMSExchangePSTests
         exchange.updateMailboxDatabaseCopy(@"DB1\EX2", 0);
         Assert.Equal("True", Stored(@"DB1\EX2", "DeleteExistingFiles"));
         Assert.Null(Stored(@"DB1\EX2", "CatalogOnly"));
+        exchange.setMailboxDatabaseCopy(@"DB1\EX2", "Lagged");
+        Assert.Equal("False", Stored("Lagged", "Active"));
     }
 
     [Fact]
@@ -199,9 +201,7 @@ public class CMSExchangePSTests
     {
         CMSExchangePS exchange = Open("EX1");
         exchange.addMailboxDatabaseCopy("DB2", "EX1");
-        exchange.setMailboxDatabaseCopy("DB1", "Lagged");
         Assert.Equal("EX1", Stored(@"DB2\EX1", "MailboxServer"));
-        Assert.Equal("Healthy", Stored(@"DB1\Lagged", "Status"));
         Exception e = Assert.Throws<Exception>(() => exchange.addMailboxDatabaseCopy("DB1", "EX3"));
         Assert.Contains("EX3", e.Message);
         Assert.DoesNotContain(@"DB1\\EX3", File.ReadAllText(org));

@@ -85,6 +85,13 @@ public class QuavaVelTests
     }
 
     [Fact]
+    public void AServiceThatIsNotInstalledCouldNotStartOrStop()
+    {
+        Assert.Equal("Could not start Nothing service.\n", Run("-start", "Nothing"));
+        Assert.Equal("Could not stop Nothing service.\n", Run("-stop", "Nothing"));
+    }
+
+    [Fact]
     public void WrongArgumentsPrintTheUsageLine()
     {
         string usage = "Usage: QuavaVel.exe [ -start | -stop | -restart ] service_name\n";

@@ -38,21 +38,21 @@ namespace QuavaVel
 
             // Only a fully Stopped service is started; any other state, including pending or
             // paused, returns without printing anything.
-            if (sc.Status == ServiceControllerStatus.Stopped)
+            try
             {
-                Console.WriteLine("Starting the {0} service...", serviceName);
-                try
+                if (sc.Status == ServiceControllerStatus.Stopped)
                 {
+                    Console.WriteLine("Starting the {0} service...", serviceName);
                     sc.Start();
                     // WaitForStatus has no timeout here, so this blocks until the service reports
                     // Running, however long that takes.
                     sc.WaitForStatus(ServiceControllerStatus.Running);
                     Console.WriteLine("Service {0} started.", serviceName);
                 }
-                catch (InvalidOperationException)
-                {
-                    Console.WriteLine("Could not start {0} service.", serviceName);
-                }
+            }
+            catch (InvalidOperationException)
+            {
+                Console.WriteLine("Could not start {0} service.", serviceName);
             }
         }
 
@@ -62,19 +62,19 @@ namespace QuavaVel
 
             sc.ServiceName = serviceName;
             // Only a Running service is stopped; any other state returns silently.
-            if (sc.Status == ServiceControllerStatus.Running)
+            try
             {
-                Console.WriteLine("Stopping the {0} service...", serviceName);
-                try
+                if (sc.Status == ServiceControllerStatus.Running)
                 {
+                    Console.WriteLine("Stopping the {0} service...", serviceName);
                     sc.Stop();
                     sc.WaitForStatus(ServiceControllerStatus.Stopped);
                     Console.WriteLine("Service {0} stopped.", serviceName);
                 }
-                catch (InvalidOperationException)
-                {
-                    Console.WriteLine("Could not stop {0} service.", serviceName);
-                }
+            }
+            catch (InvalidOperationException)
+            {
+                Console.WriteLine("Could not stop {0} service.", serviceName);
             }
         }
 
@@ -82,7 +82,7 @@ namespace QuavaVel
         {
             // StopService returns only after the service reaches Stopped, so StartService then
             // sees Stopped. If the stop fails, the status is not Stopped and StartService does
-            // nothing.
+            // nothing. A service that isn't installed is reported as one that could not stop or start.
             StopService(serviceName);
             StartService(serviceName);
         }

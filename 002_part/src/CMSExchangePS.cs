@@ -625,15 +625,14 @@ internal class CMSExchangePS : IDisposable
     public void setMailboxDatabaseCopy(object DBIdentity, object DBname)
     {
         if (Module1.debugMode != 0)
-            Console.WriteLine("[CMSExchangePS] AddMailboxDatabaseCopy");
+            Console.WriteLine("[CMSExchangePS] setMailboxDatabaseCopy");
 
         PowerShell PowerShellInstance = PowerShell.Create();
         PowerShellInstance.Runspace = myRunSpace;
 
-        PowerShellInstance.AddCommand("Add-MailboxDatabaseCopy");
+        PowerShellInstance.AddCommand("Set-MailboxDatabaseCopy");
         PowerShellInstance.AddParameter("-Identity", DBIdentity);
-        // This runs the same cmdlet as addMailboxDatabaseCopy, but it passes -Name instead of a
-        // target server.
+        // This changes the existing copy; addMailboxDatabaseCopy makes a new one.
         PowerShellInstance.AddParameter("-Name", DBname);        
         PowerShellInstance.AddParameter("-Confirm", false);
         PowerShellInstance.Invoke();
@@ -783,9 +782,10 @@ internal class CMSExchangePS : IDisposable
 
         PowerShellInstance.AddCommand("Get-ExchangeServer");
 
-        // The results are returned without calling checkError, so errors from this command are not
-        // raised as exceptions here.
-        return PowerShellInstance.Invoke();
+        Collection<PSObject> results = PowerShellInstance.Invoke();
+        checkError(PowerShellInstance.Streams);
+
+        return results;
     }
 
     /// <summary>
@@ -836,8 +836,10 @@ internal class CMSExchangePS : IDisposable
 
         PowerShellInstance.AddCommand("Get-OutlookAnywhere");
 
-        // As in getExchangeServer, errors from this command are not checked here.
-        return PowerShellInstance.Invoke(); ;
+        Collection<PSObject> results = PowerShellInstance.Invoke();
+        checkError(PowerShellInstance.Streams);
+
+        return results;
     }
 
     protected virtual void Dispose(bool safe)

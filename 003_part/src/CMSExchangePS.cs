@@ -491,11 +491,11 @@ unsafe class CMSExchangePS : IDisposable
 	public void setMailboxDatabaseCopy(object DBIdentity, object DBname)
 	{
 		if (Module1.ag != 0)
-			Console.WriteLine("[CMSExchangePS] AddMailboxDatabaseCopy");
+			Console.WriteLine("[CMSExchangePS] setMailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
 		ps.Runspace = myRunSpace;
-		ps.AddCommand("Add-MailboxDatabaseCopy");		
+		ps.AddCommand("Set-MailboxDatabaseCopy");		
 		ps.AddParameter("-Identity", DBIdentity);
 		ps.AddParameter("-Name", DBname);
 		ps.AddParameter("-Confirm", false);
@@ -609,6 +609,7 @@ unsafe class CMSExchangePS : IDisposable
 		ps.Runspace = myRunSpace;
 		ps.AddCommand("Get-ExchangeServer");		
 		Collection<PSObject> result = ps.Invoke();
+		checkError(ps.Streams);
 		return result;
 	}
 
@@ -671,6 +672,7 @@ unsafe class CMSExchangePS : IDisposable
         ps.Runspace = myRunSpace;
         ps.AddCommand("Get-OutlookAnywhere");
         Collection<PSObject> result = ps.Invoke();
+        checkError(ps.Streams);
         return result;
     }
 

@@ -123,7 +123,7 @@ namespace System.Management.Automation
             string[] types = !exchange ? new string[0] : (verb, noun.ToLowerInvariant()) switch
             {
                 ("mount" or "dismount", "database") => new[] { "MailboxDatabase", "PublicFolderDatabase" },
-                ("suspend" or "resume" or "update" or "add", "mailboxdatabasecopy") => new[] { "MailboxDatabaseCopyStatus" },
+                ("suspend" or "resume" or "update" or "add" or "set", "mailboxdatabasecopy") => new[] { "MailboxDatabaseCopyStatus" },
                 ("move", "storagegrouppath") => new[] { "StorageGroup" },
                 ("get" or "set" or "new" or "remove", _) => Types.Where(t => t.Equals(noun, StringComparison.OrdinalIgnoreCase)).ToArray(),
                 _ => new string[0]
@@ -195,8 +195,8 @@ namespace System.Management.Automation
             return Equal(property, filter);
         }
 
-        // Add-MailboxDatabaseCopy makes a copy named <database>\<server or name>; a server must be
-        // one of the availability group that holds the database.
+        // Add-MailboxDatabaseCopy makes a copy named <database>\<server>; the server must be one of
+        // the availability group that holds the database.
         Dictionary<string, object> NewCopy(object identity, Dictionary<string, object> parameters)
         {
             Dictionary<string, object> database = Find(new[] { "MailboxDatabase" }, identity)[0];
@@ -206,7 +206,7 @@ namespace System.Management.Automation
                 throw new CommandError(String.Format("Mailbox server '{0}' is not a member of the database availability group of database '{1}'.", Text(server), Text(database["Name"])));
             return new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
             {
-                ["Name"] = Text(database["Name"]) + "\\" + Text(server ?? Get(parameters, "Name")),
+                ["Name"] = Text(database["Name"]) + "\\" + Text(server),
                 ["Database"] = database["Name"],
                 ["MailboxServer"] = server,
                 ["Status"] = "Healthy"
