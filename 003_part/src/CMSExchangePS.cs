@@ -42,8 +42,8 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void closePowerShell()
 	{
-		// Trace lines print only when Module1.ag is nonzero.
-		if (Module1.ag != 0)
+		// Trace lines print only when Module1.debugMode is nonzero.
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] closePowerShell");
 
 		myRunSpace.Close();
@@ -54,7 +54,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getDatabaseAvailabilityGroup()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getDatabaseAvailabilityGroup");
 
 		PowerShell ps = PowerShell.Create();
@@ -67,7 +67,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getMailboxDatabases()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getMailboxDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -82,7 +82,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getMailboxDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getMailboxDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -99,7 +99,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getMailboxDatabaseCopyStatus(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getMailboxDatabaseCopyStatus");
 		
 		PowerShell ps = PowerShell.Create();
@@ -115,7 +115,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getPublicFolderDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getPublicFolderDatabase");
 
 		PowerShell ps = PowerShell.Create();
@@ -129,7 +129,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getPublicFolderDatabase()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getPublicFolderDatabase");
 
 		PowerShell ps = PowerShell.Create();
@@ -143,7 +143,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getPublicFolderMailbox(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getPublicFolderMailbox");
 
 		PowerShell ps = PowerShell.Create();
@@ -161,7 +161,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getMailbox(object DBName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getMailbox, database name: " + DBName);
 		
 		PowerShell ps = PowerShell.Create();
@@ -191,7 +191,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getUserMailbox(object UserName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getUserMailbox");
 		
 		PowerShell ps = PowerShell.Create();
@@ -205,7 +205,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getUserPrincipalNamesSuffix()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getUserPrincipalNamesSuffix");
 
 		PowerShell ps = PowerShell.Create();
@@ -218,7 +218,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void suspendMailboxDatabaseCopy(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] suspendMailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
@@ -232,7 +232,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void resumeMailboxDatabaseCopy(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] Resume-MailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
@@ -246,7 +246,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void updateMailboxDatabaseCopy(object DBIdentity, int bActive)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] updateMailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
@@ -270,7 +270,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void dismountDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] dismount-Database");
 		
 		PowerShell ps = PowerShell.Create();
@@ -284,7 +284,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void mountDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] mount-Database");
 		
 		PowerShell ps = PowerShell.Create();
@@ -302,7 +302,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void setRestoreDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] setRestoreDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -318,7 +318,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void setRestorePublicFolderDatabase(object DBIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] setRestorePublicFolderDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -332,7 +332,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getPublicFolder(object PFIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getPublicFolder");
 		
 		PowerShell ps = PowerShell.Create();
@@ -348,7 +348,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getPublicFolderStatistics(object PFIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getPublicFolderStatistics");
 		
 		PowerShell ps = PowerShell.Create();
@@ -362,7 +362,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void newPublicFolder(object PFIdentity)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] new-PublicFolder");
 
 		PowerShell ps = PowerShell.Create();
@@ -379,7 +379,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void setPublicFolder(object PFIdentity, object sReplicaDBs)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] set-PublicFolder");
 
 		PowerShell ps = PowerShell.Create();
@@ -396,7 +396,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void openPowerShell2007()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] OpenPowerShell2007");
 		
 		RunspaceConfiguration RunspaceConfiguration = RunspaceConfiguration.Create();
@@ -420,7 +420,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void openPowerShell2010()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] OpenPowerShell2010");
 		string shellUri = "http://schemas.microsoft.com/powershell/Microsoft.Exchange";
 		// Remote session to the management endpoint on sCurrentServer, asking for full
@@ -447,7 +447,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void removeMailboxDatabase(object DBName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] Remove-MailboxDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -461,7 +461,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void removePublicFolderDatabase(object DBName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] Remove-PublicFolderDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -475,7 +475,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void addMailboxDatabaseCopy(object DBIdentity, object MemberServer)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] AddMailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
@@ -490,7 +490,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void setMailboxDatabaseCopy(object DBIdentity, object DBname)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] setMailboxDatabaseCopy");
 		
 		PowerShell ps = PowerShell.Create();
@@ -505,7 +505,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void newStorageGroup(object Server, object DBName, object SystemFolderPath, object LogFolderPath, int bReovery)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] New-StorageGroup");
 		
 		PowerShell ps = PowerShell.Create();
@@ -525,7 +525,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void moveStorageGroupPath(char *wcVersion, object DBName, object SysFilePath, object LogFolderPath)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] Move-StorageGroupPath");
 		
 		PowerShell ps = PowerShell.Create();
@@ -546,7 +546,7 @@ unsafe class CMSExchangePS : IDisposable
 	
 	public void renameMailboxDatabase(object DBIdentity, object newName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] renameMailboxDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -560,7 +560,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void renamePublicFolderDatabase(object DBIdentity, object newName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] renamePublicFolderDatabase");
 		
 		PowerShell ps = PowerShell.Create();
@@ -574,7 +574,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public void renameStorageGroup(object DBIdentity, object newName)
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] renameStorageGroup");
 		
 		PowerShell ps = PowerShell.Create();
@@ -588,7 +588,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getStorageGroup()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getStorageGroup");
 		
 		PowerShell ps = PowerShell.Create();
@@ -602,7 +602,7 @@ unsafe class CMSExchangePS : IDisposable
 
 	public Collection<PSObject> getExchangeServer()
 	{
-		if (Module1.ag != 0)
+		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] getExchangeServer");
 		
 		PowerShell ps = PowerShell.Create();
@@ -648,7 +648,7 @@ unsafe class CMSExchangePS : IDisposable
 
     public void setPublicFolderMailBox(object PFIdentity, object sOwnerMailBox)
     {
-        if (Module1.ag != 0)
+        if (Module1.debugMode != 0)
             Console.WriteLine("[CMSExchangePS] set-PublicFolder");
 
         PowerShell ps = PowerShell.Create();
@@ -665,7 +665,7 @@ unsafe class CMSExchangePS : IDisposable
 
     public Collection<PSObject> getOutlookAnywhere()
     {
-        if (Module1.ag != 0)
+        if (Module1.debugMode != 0)
             Console.WriteLine("[CMSExchangePS] getOutlookAnywhere");
 
         PowerShell ps = PowerShell.Create();

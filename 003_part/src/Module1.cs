@@ -1,8 +1,8 @@
 /// <summary>
-/// Settings shared by the module. A nonzero ag makes each CMSExchangePS command print its
+/// Settings shared by the module. A nonzero debugMode makes each CMSExchangePS command print its
 /// "[CMSExchangePS] ..." trace line.
 /// </summary>
 static class Module1
 {
-	public static int ag;
+	public static int debugMode;
 }
