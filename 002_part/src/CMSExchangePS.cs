@@ -56,9 +56,8 @@ internal class CMSExchangePS : IDisposable
         // its resources are released.
         myRunSpace.Close();
 
-        IDisposable d = (IDisposable)myRunSpace;
-        if (d != null)
-            d.Dispose();
+        if (myRunSpace != null)
+            myRunSpace.Dispose();
     }
 
     public Collection<PSObject> getDatabaseAvailabilityGroup()
@@ -520,13 +519,12 @@ internal class CMSExchangePS : IDisposable
         // A snap-in that fails to load entirely throws here. Lesser problems are returned only
         // through the warning out-parameter.
         config.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out warning);
-        Runspace r = RunspaceFactory.CreateRunspace(config);
-        myRunSpace = r;
+        myRunSpace = RunspaceFactory.CreateRunspace(config);
 
         // Open connects synchronously. Any failure to open the runspace surfaces as an exception
         // from Open itself.
-        if (r != null)
-            r.Open();
+        if (myRunSpace != null)
+            myRunSpace.Open();
         else
             throw new Exception("[CMSExchangePS] Cannot create RunSpace");
     }
@@ -800,7 +798,7 @@ internal class CMSExchangePS : IDisposable
         {
             foreach (var error in stream.Error)
             {
-                sMessage += error.ToString() + "\n"; ;
+                sMessage += error.ToString() + "\n";
             }
 
             throw new Exception(sMessage);

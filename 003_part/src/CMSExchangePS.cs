@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Configuration;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Management.Automation;
 using System.Management.Automation.Runspaces;
@@ -47,9 +46,8 @@ unsafe class CMSExchangePS : IDisposable
 			Console.WriteLine("[CMSExchangePS] closePowerShell");
 
 		myRunSpace.Close();
-		Runspace runspace = myRunSpace;
-		if (runspace != null)
-			runspace.Dispose();
+		if (myRunSpace != null)
+			myRunSpace.Dispose();
 	}
 
 	public Collection<PSObject> getDatabaseAvailabilityGroup()
@@ -399,18 +397,17 @@ unsafe class CMSExchangePS : IDisposable
 		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] OpenPowerShell2007");
 		
-		RunspaceConfiguration RunspaceConfiguration = RunspaceConfiguration.Create();
+		RunspaceConfiguration config = RunspaceConfiguration.Create();
 		PSSnapInException ex = null;
 		// Loads the admin snap-in into a local runspace, so the snap-in must be installed on this
 		// machine.
-		RunspaceConfiguration.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out ex);
-		Runspace runspace = RunspaceFactory.CreateRunspace(RunspaceConfiguration);
-		myRunSpace = runspace;
+		config.AddPSSnapIn("Microsoft.Exchange.Management.PowerShell.Admin", out ex);
+		myRunSpace = RunspaceFactory.CreateRunspace(config);
 		// myRunSpace is assigned before Open, so if Open throws it still holds the unopened
 		// runspace.
-		if (runspace != null)
+		if (myRunSpace != null)
 		{
-			runspace.Open();
+			myRunSpace.Open();
 		}
 		else
 		{
@@ -433,11 +430,10 @@ unsafe class CMSExchangePS : IDisposable
 		WSManConnectionInfo connectionInfo = new WSManConnectionInfo(connectionUri, shellUri, credential);
 
 		connectionInfo.AuthenticationMechanism = AuthenticationMechanism.Kerberos;
-		Runspace runspace = RunspaceFactory.CreateRunspace(connectionInfo);
-		myRunSpace = runspace;
-		if (runspace != null)
+		myRunSpace = RunspaceFactory.CreateRunspace(connectionInfo);
+		if (myRunSpace != null)
 		{
-			runspace.Open();
+			myRunSpace.Open();
 		}
 		else
 		{
@@ -624,21 +620,9 @@ unsafe class CMSExchangePS : IDisposable
 		string sOutput = "";
 		if (stream.Error.Count > 0)
 		{
-			IEnumerator<ErrorRecord> enumerator = stream.Error.GetEnumerator();
-			try
+			foreach (ErrorRecord record in stream.Error)
 			{
-				while (enumerator.MoveNext())
-				{                   
-					ErrorRecord record = enumerator.Current;
-					sOutput += "" + record.ToString() + "" + "\n";                                     
-				}
-			}
-			finally
-			{
-				if (enumerator != null)
-				{
-					enumerator.Dispose();
-				}
+				sOutput += record.ToString() + "\n";
 			}
             
             // Thrown after the loop so the message carries every record, not just the first.
