@@ -640,7 +640,7 @@ internal class CMSExchangePS : IDisposable
     /// <summary>
     //  new-storageGroup
     /// </summary>
-    public void newStorageGroup(object Server, object DBName, object SystemFolderPath, object LogFolderPath, int bReovery)
+    public void newStorageGroup(object Server, object DBName, object SystemFolderPath, object LogFolderPath, int bRecovery)
     {
         if (Module1.debugMode != 0)
             Console.WriteLine("[CMSExchangePS] New-StorageGroup");
@@ -651,9 +651,9 @@ internal class CMSExchangePS : IDisposable
 
         PowerShellInstance.AddCommand("New-StorageGroup");
 
-        // A nonzero bReovery creates a recovery storage group. Data mounted in a recovery group is
+        // A nonzero bRecovery creates a recovery storage group. Data mounted in a recovery group is
         // not reachable by clients and serves only for extraction.
-        if (bReovery != 0)
+        if (bRecovery != 0)
         {
             PowerShellInstance.AddParameter("-Recovery", true);
         }

@@ -499,7 +499,7 @@ unsafe class CMSExchangePS : IDisposable
 		checkError(ps.Streams);
 	}
 
-	public void newStorageGroup(object Server, object DBName, object SystemFolderPath, object LogFolderPath, int bReovery)
+	public void newStorageGroup(object Server, object DBName, object SystemFolderPath, object LogFolderPath, int bRecovery)
 	{
 		if (Module1.debugMode != 0)
 			Console.WriteLine("[CMSExchangePS] New-StorageGroup");
@@ -507,8 +507,8 @@ unsafe class CMSExchangePS : IDisposable
 		PowerShell ps = PowerShell.Create();
 		ps.Runspace = myRunSpace;
 		ps.AddCommand("New-StorageGroup");		
-		// The storage group is created as a recovery group only when bReovery is nonzero.
-		if(bReovery != 0)
+		// The storage group is created as a recovery group only when bRecovery is nonzero.
+		if(bRecovery != 0)
 			ps.AddParameter("-Recovery", true);
 		ps.AddParameter("-Server", Server);
 		ps.AddParameter("-Name", DBName);
